@@ -1,0 +1,14 @@
+namespace Allabex.Core.ObjectMethodsManager
+{
+    /// <summary>
+    /// Provides get param methods for ObjectMethodHandler
+    /// </summary>
+    public interface IObjectMethodParamProvider
+    {
+        /// <summary>
+        /// Gets parameters value
+        /// </summary>
+        /// <param name="parName">param name</param>
+        object GetParamVal(string parName);
+    }
+}
