@@ -197,6 +197,7 @@ namespace Allabex.Core.ObjectMethodsManager
 
             string parDesc = lRows[0]["sql_params"].ToString();
             CommandArguments args = CommandArgumentsBuilder.Create(false);
+            args.Arguments = new object[] {objName, methName, ""};
             if (!string.IsNullOrEmpty(parDesc))
             {
                 //разбор входных параметров
