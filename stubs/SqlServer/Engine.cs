@@ -120,6 +120,7 @@ namespace Allabex.Stubs.SqlServer
             lock (m_lock)
             {
                 Outcome outcome = new Outcome();
+                long changesBefore = TotalChanges();
                 using (SqliteCommand command = new SqliteCommand(sql, m_db))
                 {
                     if (parameters != null)
@@ -143,11 +144,20 @@ namespace Allabex.Stubs.SqlServer
                             outcome.Sets.Add(set);
                         }
                         while (reader.NextResult());
-                        outcome.Affected = reader.RecordsAffected;
                     }
                 }
+                outcome.Affected = (int)(TotalChanges() - changesBefore);
                 return outcome;
             }
+        }
+
+        /// <summary>
+        /// Число строк, изменённых DML с открытия соединения (RecordsAffected учитывает и устаревшие значения после DDL).
+        /// </summary>
+        private long TotalChanges()
+        {
+            using (SqliteCommand command = new SqliteCommand("SELECT total_changes()", m_db))
+                return (long)command.ExecuteScalar();
         }
 
         /// <summary>

@@ -276,7 +276,7 @@ namespace Allabex.Stubs.SqlServer
                 WriteDone(reply, 0xFE, 0, 0, 0);
             }
             else
-                WriteDone(reply, 0xFD, outcome.Affected >= 0 ? DoneCount : (ushort)0, 0, Math.Max(outcome.Affected, 0));
+                WriteDone(reply, 0xFD, DoneCount, 0, outcome.Affected);
         }
 
         /// <summary>

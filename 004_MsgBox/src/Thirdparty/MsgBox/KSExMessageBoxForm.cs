@@ -38,7 +38,7 @@ namespace Allabex.MsgBox
         {
             Label label = new Label { Text = Message ?? Except.Message, Dock = DockStyle.Top, AutoSize = true, Padding = new Padding(10) };
             TextBox details = new TextBox { Text = Except.ToString(), Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, Dock = DockStyle.Fill };
-            LinkLabel link = new LinkLabel { Text = "Сообщить об ошибке: " + EmailTo, Dock = DockStyle.Bottom, Padding = new Padding(10) };
+            LinkLabel link = new LinkLabel { Text = "Сообщить об ошибке: " + EmailTo, Dock = DockStyle.Bottom };
             link.Links[0].LinkData = "mailto:" + EmailTo;
             link.LinkClicked += (sender, args) => Process.Start((string)args.Link.LinkData);
             Button ok = new Button { Text = "ОК", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
@@ -47,6 +47,7 @@ namespace Allabex.MsgBox
             Controls.Add(label);
             Controls.Add(link);
             Controls.Add(ok);
+            ActiveControl = ok;
             base.OnLoad(e);
         }
     }

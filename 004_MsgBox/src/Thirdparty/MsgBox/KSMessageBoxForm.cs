@@ -52,7 +52,7 @@ namespace Allabex.MsgBox
                 layout.Controls.Add(new PictureBox { Image = icon.ToBitmap(), SizeMode = PictureBoxSizeMode.AutoSize }, 0, 0);
             layout.Controls.Add(new Label { Text = message, AutoSize = true, MaximumSize = new Size(500, 0) }, 1, 0);
 
-            FlowLayoutPanel panel = new FlowLayoutPanel { AutoSize = true, Anchor = AnchorStyles.Right };
+            FlowLayoutPanel panel = new FlowLayoutPanel { AutoSize = true, WrapContents = false, Anchor = AnchorStyles.Right };
             foreach (DialogResult result in GetResults(buttons))
             {
                 Button button = new Button { Text = GetText(result), DialogResult = result };
