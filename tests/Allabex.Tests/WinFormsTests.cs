@@ -56,6 +56,11 @@ namespace Allabex.Tests
             Assert.False(tree.Filter(paste));
         }
 
+        private static Tuple<Func<DialogResult>, string, MessageBoxIcon, MessageBoxButtons> Form(Func<DialogResult> show, string caption, MessageBoxIcon icon, MessageBoxButtons buttons)
+        {
+            return Tuple.Create(show, caption, icon, buttons);
+        }
+
         [Fact]
         public void EveryShowFormShowsMessageCaptionIconAndButtonsAndReturnsThePressedOne()
         {
@@ -63,22 +68,22 @@ namespace Allabex.Tests
             string product = typeof(KSMessageBox).Assembly.GetCustomAttributes(typeof(System.Reflection.AssemblyProductAttribute), false).Cast<System.Reflection.AssemblyProductAttribute>().Single().Product;
             var forms = new List<Tuple<Func<DialogResult>, string, MessageBoxIcon, MessageBoxButtons>>
             {
-                Tuple.Create<Func<DialogResult>, string, MessageBoxIcon, MessageBoxButtons>(() => KSMessageBox.Show("Текст"), product + " ", MessageBoxIcon.None, MessageBoxButtons.OK),
-                Tuple.Create<Func<DialogResult>, string, MessageBoxIcon, MessageBoxButtons>(() => KSMessageBox.Show("Текст", "Заголовок"), product + " Заголовок", MessageBoxIcon.None, MessageBoxButtons.OK),
-                Tuple.Create<Func<DialogResult>, string, MessageBoxIcon, MessageBoxButtons>(() => KSMessageBox.Show("Текст", MessageBoxIcon.Warning), product + " ", MessageBoxIcon.Warning, MessageBoxButtons.OK),
-                Tuple.Create<Func<DialogResult>, string, MessageBoxIcon, MessageBoxButtons>(() => KSMessageBox.Show("Текст", "Заголовок", MessageBoxIcon.Error), product + ": Заголовок", MessageBoxIcon.Error, MessageBoxButtons.OK),
-                Tuple.Create<Func<DialogResult>, string, MessageBoxIcon, MessageBoxButtons>(() => KSMessageBox.Show("Текст", MessageBoxButtons.YesNo), product + " ", MessageBoxIcon.None, MessageBoxButtons.YesNo),
-                Tuple.Create<Func<DialogResult>, string, MessageBoxIcon, MessageBoxButtons>(() => KSMessageBox.Show("Текст", "Заголовок", MessageBoxButtons.OKCancel), product + ": Заголовок", MessageBoxIcon.None, MessageBoxButtons.OKCancel),
-                Tuple.Create<Func<DialogResult>, string, MessageBoxIcon, MessageBoxButtons>(() => KSMessageBox.Show("Текст", MessageBoxIcon.Question, MessageBoxButtons.YesNoCancel), product + " ", MessageBoxIcon.Question, MessageBoxButtons.YesNoCancel),
-                Tuple.Create<Func<DialogResult>, string, MessageBoxIcon, MessageBoxButtons>(() => KSMessageBox.Show("Текст", "Заголовок", MessageBoxButtons.RetryCancel, MessageBoxIcon.Information), product + ": Заголовок", MessageBoxIcon.Information, MessageBoxButtons.RetryCancel),
-                Tuple.Create<Func<DialogResult>, string, MessageBoxIcon, MessageBoxButtons>(() => KSMessageBox.Show((IWin32Window)null, "Текст"), product + " ", MessageBoxIcon.None, MessageBoxButtons.OK),
-                Tuple.Create<Func<DialogResult>, string, MessageBoxIcon, MessageBoxButtons>(() => KSMessageBox.Show((IWin32Window)null, "Текст", "Заголовок"), product + ": Заголовок", MessageBoxIcon.None, MessageBoxButtons.OK),
-                Tuple.Create<Func<DialogResult>, string, MessageBoxIcon, MessageBoxButtons>(() => KSMessageBox.Show((IWin32Window)null, "Текст", MessageBoxIcon.Warning), product + " ", MessageBoxIcon.Warning, MessageBoxButtons.OK),
-                Tuple.Create<Func<DialogResult>, string, MessageBoxIcon, MessageBoxButtons>(() => KSMessageBox.Show((IWin32Window)null, "Текст", "Заголовок", MessageBoxIcon.Error), product + ": Заголовок", MessageBoxIcon.Error, MessageBoxButtons.OK),
-                Tuple.Create<Func<DialogResult>, string, MessageBoxIcon, MessageBoxButtons>(() => KSMessageBox.Show((IWin32Window)null, "Текст", MessageBoxButtons.AbortRetryIgnore), product + " ", MessageBoxIcon.None, MessageBoxButtons.AbortRetryIgnore),
-                Tuple.Create<Func<DialogResult>, string, MessageBoxIcon, MessageBoxButtons>(() => KSMessageBox.Show((IWin32Window)null, "Текст", "Заголовок", MessageBoxButtons.YesNo), product + ": Заголовок", MessageBoxIcon.None, MessageBoxButtons.YesNo),
-                Tuple.Create<Func<DialogResult>, string, MessageBoxIcon, MessageBoxButtons>(() => KSMessageBox.Show((IWin32Window)null, "Текст", MessageBoxIcon.Question, MessageBoxButtons.OKCancel), product + " ", MessageBoxIcon.Question, MessageBoxButtons.OKCancel),
-                Tuple.Create<Func<DialogResult>, string, MessageBoxIcon, MessageBoxButtons>(() => KSMessageBox.Show((IWin32Window)null, "Текст", "Заголовок", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning), product + ": Заголовок", MessageBoxIcon.Warning, MessageBoxButtons.YesNoCancel),
+                Form(() => KSMessageBox.Show("Текст"), product + " ", MessageBoxIcon.None, MessageBoxButtons.OK),
+                Form(() => KSMessageBox.Show("Текст", "Заголовок"), product + " Заголовок", MessageBoxIcon.None, MessageBoxButtons.OK),
+                Form(() => KSMessageBox.Show("Текст", MessageBoxIcon.Warning), product + " ", MessageBoxIcon.Warning, MessageBoxButtons.OK),
+                Form(() => KSMessageBox.Show("Текст", "Заголовок", MessageBoxIcon.Error), product + ": Заголовок", MessageBoxIcon.Error, MessageBoxButtons.OK),
+                Form(() => KSMessageBox.Show("Текст", MessageBoxButtons.YesNo), product + " ", MessageBoxIcon.None, MessageBoxButtons.YesNo),
+                Form(() => KSMessageBox.Show("Текст", "Заголовок", MessageBoxButtons.OKCancel), product + ": Заголовок", MessageBoxIcon.None, MessageBoxButtons.OKCancel),
+                Form(() => KSMessageBox.Show("Текст", MessageBoxIcon.Question, MessageBoxButtons.YesNoCancel), product + " ", MessageBoxIcon.Question, MessageBoxButtons.YesNoCancel),
+                Form(() => KSMessageBox.Show("Текст", "Заголовок", MessageBoxButtons.RetryCancel, MessageBoxIcon.Information), product + ": Заголовок", MessageBoxIcon.Information, MessageBoxButtons.RetryCancel),
+                Form(() => KSMessageBox.Show((IWin32Window)null, "Текст"), product + " ", MessageBoxIcon.None, MessageBoxButtons.OK),
+                Form(() => KSMessageBox.Show((IWin32Window)null, "Текст", "Заголовок"), product + ": Заголовок", MessageBoxIcon.None, MessageBoxButtons.OK),
+                Form(() => KSMessageBox.Show((IWin32Window)null, "Текст", MessageBoxIcon.Warning), product + " ", MessageBoxIcon.Warning, MessageBoxButtons.OK),
+                Form(() => KSMessageBox.Show((IWin32Window)null, "Текст", "Заголовок", MessageBoxIcon.Error), product + ": Заголовок", MessageBoxIcon.Error, MessageBoxButtons.OK),
+                Form(() => KSMessageBox.Show((IWin32Window)null, "Текст", MessageBoxButtons.AbortRetryIgnore), product + " ", MessageBoxIcon.None, MessageBoxButtons.AbortRetryIgnore),
+                Form(() => KSMessageBox.Show((IWin32Window)null, "Текст", "Заголовок", MessageBoxButtons.YesNo), product + ": Заголовок", MessageBoxIcon.None, MessageBoxButtons.YesNo),
+                Form(() => KSMessageBox.Show((IWin32Window)null, "Текст", MessageBoxIcon.Question, MessageBoxButtons.OKCancel), product + " ", MessageBoxIcon.Question, MessageBoxButtons.OKCancel),
+                Form(() => KSMessageBox.Show((IWin32Window)null, "Текст", "Заголовок", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning), product + ": Заголовок", MessageBoxIcon.Warning, MessageBoxButtons.YesNoCancel),
             };
 
             foreach (var form in forms)
