@@ -59,14 +59,15 @@ namespace Allabex.Core.DomainObjects
         }
 
         /// <summary>
-        /// Граница периода из DateTime.ToString(); пустая или вне диапазона datetime - без ограничения.
+        /// Граница периода из DateTime.ToString(); пустая или ниже диапазона datetime - без ограничения,
+        /// нераспознанная - ошибка команды (FormatException).
         /// </summary>
         private static object Period(object value)
         {
-            DateTime date;
-            if (!DateTime.TryParse(value as string, out date) || date < SqlDateTime.MinValue.Value)
+            if (string.IsNullOrEmpty(value as string))
                 return null;
-            return date;
+            DateTime date = DateTime.Parse((string)value);
+            return date < SqlDateTime.MinValue.Value ? null : (object)date;
         }
 
         private static object Like(object value)
