@@ -19,12 +19,12 @@ namespace Allabex.Stubs.SqlServer
     }
 
     /// <summary>
-    /// Результат выполнения: наборы строк и число изменённых строк.
+    /// Результат выполнения: наборы строк и число изменённых строк (-1 - в SQL нет INSERT, UPDATE, DELETE).
     /// </summary>
     internal class Outcome
     {
         public List<ResultSet> Sets = new List<ResultSet>();
-        public int Affected;
+        public int Affected = -1;
     }
 
     /// <summary>
@@ -35,6 +35,8 @@ namespace Allabex.Stubs.SqlServer
         private static readonly Regex CreateProc = new Regex(@"^\s*CREATE\s+PROC(?:EDURE)?\s+(?:\[?dbo\]?\.)?\[?(\w+)\]?(.*?)\bAS\b(.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex Exec = new Regex(@"^\s*EXEC(?:UTE)?\s+(?:\[?dbo\]?\.)?\[?(\w+)\]?(.*?);?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex ParamName = new Regex(@"@\w+");
+        private static readonly Regex TsqlLiteral = new Regex(@"'(?:[^']|'')*'|\bN(?=')|\b0x([0-9A-F]*)", RegexOptions.IgnoreCase);
+        private static readonly Regex Dml = new Regex(@"'(?:[^']|'')*'|\b(INSERT|UPDATE|DELETE)\b", RegexOptions.IgnoreCase);
 
         private readonly SqliteConnection m_db;
         private readonly object m_lock = new object();
@@ -113,7 +115,7 @@ namespace Allabex.Stubs.SqlServer
         }
 
         /// <summary>
-        /// Выполняет SQL в SQLite с параметрами и собирает все наборы строк.
+        /// Выполняет SQL в SQLite с параметрами и собирает все наборы строк; литералы N'...' и 0x... переводятся для SQLite.
         /// </summary>
         public Outcome Run(string sql, Dictionary<string, object> parameters)
         {
@@ -121,7 +123,7 @@ namespace Allabex.Stubs.SqlServer
             {
                 Outcome outcome = new Outcome();
                 long changesBefore = TotalChanges();
-                using (SqliteCommand command = new SqliteCommand(sql, m_db))
+                using (SqliteCommand command = new SqliteCommand(TsqlLiteral.Replace(sql, ToSqliteLiteral), m_db))
                 {
                     if (parameters != null)
                     {
@@ -146,7 +148,8 @@ namespace Allabex.Stubs.SqlServer
                         while (reader.NextResult());
                     }
                 }
-                outcome.Affected = (int)(TotalChanges() - changesBefore);
+                if (Dml.Matches(sql).Cast<Match>().Any(m => m.Groups[1].Success))
+                    outcome.Affected = (int)(TotalChanges() - changesBefore);
                 return outcome;
             }
         }
@@ -158,6 +161,16 @@ namespace Allabex.Stubs.SqlServer
         {
             using (SqliteCommand command = new SqliteCommand("SELECT total_changes()", m_db))
                 return (long)command.ExecuteScalar();
+        }
+
+        /// <summary>
+        /// Литерал T-SQL для SQLite: N'...' - '...', 0x... - X'...', строки без изменений.
+        /// </summary>
+        private static string ToSqliteLiteral(Match literal)
+        {
+            if (literal.Groups[1].Success)
+                return "X'" + literal.Groups[1].Value + "'";
+            return literal.Value.StartsWith("'") ? literal.Value : "";
         }
 
         /// <summary>

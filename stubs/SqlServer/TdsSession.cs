@@ -271,12 +271,12 @@ namespace Allabex.Stubs.SqlServer
             }
             if (doneToken == 0xFE)
             {
-                if (outcome.Affected > 0)
+                if (outcome.Affected >= 0)
                     WriteDone(reply, 0xFF, DoneMore | DoneCount, 0, outcome.Affected);
                 WriteDone(reply, 0xFE, 0, 0, 0);
             }
             else
-                WriteDone(reply, 0xFD, DoneCount, 0, outcome.Affected);
+                WriteDone(reply, 0xFD, outcome.Affected >= 0 ? DoneCount : (ushort)0, 0, Math.Max(outcome.Affected, 0));
         }
 
         /// <summary>

@@ -21,6 +21,8 @@ namespace Allabex.Tests
             return CommandArgumentsBuilder.Create(arguments, false);
         }
 
+        private static readonly Guid RowUid = new Guid("0f8fad5b-d9cb-469f-a165-70867728950e");
+
         private static DataTable Rows()
         {
             DataTable table = new DataTable("DOC_ROWS");
@@ -41,6 +43,8 @@ namespace Allabex.Tests
             table.Columns.Add("ID", "int");
             table.Columns.Add("NAME", "nvarchar(100)");
             table.Columns.Add("HIDDEN", "nvarchar(10)");
+            table.Columns.Add("DATA", "varbinary(10)");
+            table.Columns.Add("UID", "uniqueidentifier");
             schema.TableSchemaCollection.Add("0", table);
             return schema;
         }
@@ -145,9 +149,12 @@ namespace Allabex.Tests
             TestDb.Scalar("DROP TABLE IF EXISTS DOC_ROWS");
             DataSet data = new DataSet();
             data.Tables.Add(Rows());
+            data.Tables[0].Columns.Add("DATA", typeof(byte[]));
+            data.Tables[0].Columns.Add("UID", typeof(Guid));
+            data.Tables[0].Rows[0].ItemArray = new object[] { 1, "Первый", null, new byte[] { 0x41, 0x00, 0xFF }, RowUid };
             DocumentController controller = new DocumentController { SchemaController = SchemaController("DOC"), ToolbarController = ToolbarController() };
             controller.ConfigureDocumentLoadHelper(a => new Document { Data = data }, Args());
-            controller.ConfigureDocumentControlHelper(a => new Document.ControlResult { Success = ((string)((object[])a.Arguments)[1]).Contains("CREATE TABLE [DOC_ROWS]") });
+            controller.ConfigureDocumentControlHelper(a => new Document.ControlResult { Success = ((string)((object[])a.Arguments)[1]).Contains("CREATE TABLE [DOC_ROWS]") && ((string)((object[])a.Arguments)[1]).Contains("N'Первый'") });
             controller.ConfigureDocumentSaveHelper(a =>
             {
                 object[] arguments = (object[])a.Arguments;
@@ -170,6 +177,9 @@ namespace Allabex.Tests
             Assert.Equal("DOC!", controller.LastSaveResult.Message);
             Assert.Equal("O'Brien", TestDb.Scalar("SELECT NAME FROM DOC_ROWS WHERE ID = 2"));
             Assert.Equal(DBNull.Value, TestDb.Scalar("SELECT HIDDEN FROM DOC_ROWS WHERE ID = 1"));
+            Assert.Equal("Первый", TestDb.Scalar("SELECT NAME FROM DOC_ROWS WHERE ID = 1"));
+            Assert.Equal(new byte[] { 0x41, 0x00, 0xFF }, TestDb.Scalar("SELECT DATA FROM DOC_ROWS WHERE ID = 1"));
+            Assert.Equal(RowUid.ToString(), TestDb.Scalar("SELECT UID FROM DOC_ROWS WHERE ID = 1").ToString());
         }
 
         [Fact]

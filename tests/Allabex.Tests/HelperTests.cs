@@ -170,6 +170,7 @@ namespace Allabex.Tests
 
             CommandArguments badBound = CommandArgumentsBuilder.Create(new object[] { "не дата", null }, false);
             Assert.Throws<FormatException>(() => new DomainProxy<object>().ExecuteCommand(new ELMHelper().Clear, badBound));
+            Assert.Equal(0, presenter.CleanEvents(DateTime.Today.AddDays(1), DateTime.Today.AddDays(2)));
             Assert.Equal(2, presenter.CleanEvents(new DateTime(2001, 1, 1), new DateTime(2001, 1, 2, 12, 0, 0)));
             presenter.CleanEvents();
             Assert.Equal(0L, TestDb.Scalar("SELECT COUNT(*) FROM EVENT_LOG"));

@@ -40,7 +40,7 @@ namespace Allabex.Core.DomainObjects
         }
 
         /// <summary>
-        /// Значение в виде литерала T-SQL.
+        /// Значение в виде литерала T-SQL: числа без кавычек, строки N'...', двоичные 0x..., прочее в кавычках.
         /// </summary>
         private static string ToSqlLiteral(object value)
         {
@@ -48,11 +48,14 @@ namespace Allabex.Core.DomainObjects
                 return "NULL";
             if (value is bool)
                 return (bool)value ? "1" : "0";
+            if (value is byte[])
+                return "0x" + BitConverter.ToString((byte[])value).Replace("-", "");
             if (value is DateTime)
                 return "'" + ((DateTime)value).ToString("s", CultureInfo.InvariantCulture) + "'";
-            if (value is string || !(value is IFormattable))
-                return "'" + value.ToString().Replace("'", "''") + "'";
-            return ((IFormattable)value).ToString(null, CultureInfo.InvariantCulture);
+            TypeCode code = Type.GetTypeCode(value.GetType());
+            if (code >= TypeCode.SByte && code <= TypeCode.Decimal)
+                return ((IFormattable)value).ToString(null, CultureInfo.InvariantCulture);
+            return (value is string ? "N'" : "'") + Convert.ToString(value, CultureInfo.InvariantCulture).Replace("'", "''") + "'";
         }
 
         /// <summary>
