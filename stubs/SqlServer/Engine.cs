@@ -35,8 +35,9 @@ namespace Allabex.Stubs.SqlServer
         private static readonly Regex CreateProc = new Regex(@"^\s*CREATE\s+PROC(?:EDURE)?\s+(?:\[?dbo\]?\.)?\[?(\w+)\]?(.*?)\bAS\b(.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex Exec = new Regex(@"^\s*EXEC(?:UTE)?\s+(?:\[?dbo\]?\.)?\[?(\w+)\]?(.*?);?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex ParamName = new Regex(@"@\w+");
-        private static readonly Regex TsqlLiteral = new Regex(@"'(?:[^']|'')*'|\bN(?=')|\b0x([0-9A-F]*)", RegexOptions.IgnoreCase);
-        private static readonly Regex Dml = new Regex(@"'(?:[^']|'')*'|\b(INSERT|UPDATE|DELETE)\b", RegexOptions.IgnoreCase);
+        private const string StringLiteral = @"'(?:[^']|'')*'";
+        private static readonly Regex TsqlLiteral = new Regex(StringLiteral + @"|\bN(?=')|\b0x([0-9A-F]*)", RegexOptions.IgnoreCase);
+        private static readonly Regex Dml = new Regex(StringLiteral + @"|\b(INSERT|UPDATE|DELETE)\b", RegexOptions.IgnoreCase);
 
         private readonly SqliteConnection m_db;
         private readonly object m_lock = new object();

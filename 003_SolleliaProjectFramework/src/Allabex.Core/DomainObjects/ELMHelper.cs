@@ -14,8 +14,9 @@ namespace Allabex.Core.DomainObjects
         /// </summary>
         private static readonly string[] Columns = { "ROW_NUM", "EVENT_ID", "EVENT_TYPE", "EVENT_TIME", "LOGIN_NAME", "PC_NAME", "MESSAGE", "CATEGORY", "OBJECT_NAME", "ACTION_NAME" };
 
-        private const string Filter = "(@begin IS NULL OR EVENT_TIME >= @begin) AND (@end IS NULL OR EVENT_TIME <= @end) " +
-            "AND (@type IS NULL OR EVENT_TYPE = @type) AND (@category IS NULL OR CATEGORY = @category) " +
+        private const string PeriodFilter = "(@begin IS NULL OR EVENT_TIME >= @begin) AND (@end IS NULL OR EVENT_TIME <= @end)";
+
+        private const string Filter = PeriodFilter + " AND (@type IS NULL OR EVENT_TYPE = @type) AND (@category IS NULL OR CATEGORY = @category) " +
             "AND (@pc IS NULL OR PC_NAME LIKE @pc) AND (@login IS NULL OR LOGIN_NAME LIKE @login) " +
             "AND (@message IS NULL OR MESSAGE LIKE @message) AND (@object IS NULL OR OBJECT_NAME LIKE @object) " +
             "AND (@action IS NULL OR ACTION_NAME LIKE @action)";
@@ -54,8 +55,7 @@ namespace Allabex.Core.DomainObjects
         public object Clear(CommandArguments args)
         {
             object[] a = (object[])args.Arguments;
-            return SqlRunner.Execute(args, "DELETE FROM EVENT_LOG WHERE (@begin IS NULL OR EVENT_TIME >= @begin) AND (@end IS NULL OR EVENT_TIME <= @end)",
-                "@begin", Period(a[0]), "@end", Period(a[1]));
+            return SqlRunner.Execute(args, "DELETE FROM EVENT_LOG WHERE " + PeriodFilter, "@begin", Period(a[0]), "@end", Period(a[1]));
         }
 
         /// <summary>
