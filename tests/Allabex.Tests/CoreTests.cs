@@ -54,10 +54,10 @@ namespace Allabex.Tests
 
     public class ServiceExecuteTests
     {
-        private static ServiceResult Execute(string typeName, bool compress)
+        private static ServiceResult Execute(string typeName, bool compress, string methodName = "Echo", string connectionString = null)
         {
             byte[] cargs = KSZipHandler.Compress(ObjectSerializer.Serialize(new object[] { "a", 2 }).ToArray());
-            byte[] bytes = new Service().Execute(typeof(EchoHelper).Assembly.FullName, typeName, "Echo", "Data Source=.", 30, "C", compress, cargs);
+            byte[] bytes = new Service().Execute(typeof(EchoHelper).Assembly.FullName, typeName, methodName, connectionString ?? TestDb.ConnectionString, 30, "C", compress, cargs);
             return (ServiceResult)ObjectSerializer.Deserialize(compress ? KSZipHandler.Decompress(bytes) : bytes, typeof(ServiceResult));
         }
 
@@ -77,6 +77,20 @@ namespace Allabex.Tests
             ServiceResult result = Execute("", false);
             Assert.True(result.error);
             Assert.Contains("имя типа", result.e.Message);
+        }
+
+        [Fact]
+        public void ExecuteRunsOnlyDomainCommandsAndOnlyForALoginTheDatabaseAccepts()
+        {
+            EchoHelper.Calls = 0;
+            ServiceResult refused = Execute(typeof(EchoHelper).FullName, false, "Echo", TestDb.WithPassword("wrong"));
+            Assert.True(refused.error);
+            Assert.Contains("Login failed", refused.e.Message);
+            Assert.Equal(0, EchoHelper.Calls);
+
+            ServiceResult notACommand = Execute(typeof(EchoHelper).FullName, false, "Equals");
+            Assert.True(notACommand.error);
+            Assert.Contains("Equals", notACommand.e.Message);
         }
     }
 }

@@ -73,6 +73,9 @@ namespace Allabex.Core.Services
 					throw new Exception("Не задана строка соединения.");
 				}
 
+				// Команды выполняются только для входа, который принимает база данных
+				AuthorizationService.Authorize(connectionString);
+
 				CommandArguments ca = new CommandArguments();
 				ca.ConnectionString = connectionString;
 				ca.CommandTimeout = commandTimeout;
@@ -99,6 +102,14 @@ namespace Allabex.Core.Services
 				{
 					Loggers.Main.Error("Ошибка при получении типа " + typeName, e);
 					throw;
+				}
+
+				// Выполняются только команды домена: открытые методы с единственным параметром CommandArguments
+				MethodInfo command = tp == null ? null : tp.GetMethod(methodName, new Type[] { typeof(CommandArguments) });
+				if (command == null || command.GetParameters()[0].ParameterType != typeof(CommandArguments))
+				{
+					Loggers.Main.Error("Метод " + methodName + " типа " + typeName + " не является командой домена.");
+					throw new Exception("Метод " + methodName + " типа " + typeName + " не является командой домена.");
 				}
 
 				object instance = null;
