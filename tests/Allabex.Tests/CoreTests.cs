@@ -54,9 +54,9 @@ namespace Allabex.Tests
 
     public class ServiceExecuteTests
     {
-        private static ServiceResult Execute(string typeName, bool compress, string methodName = "Echo", string connectionString = null)
+        private static ServiceResult Execute(string typeName, bool compress, string methodName = "Echo", string connectionString = null, object argument = null)
         {
-            byte[] cargs = KSZipHandler.Compress(ObjectSerializer.Serialize(new object[] { "a", 2 }).ToArray());
+            byte[] cargs = KSZipHandler.Compress(ObjectSerializer.Serialize(new object[] { "a", argument ?? 2 }).ToArray());
             byte[] bytes = new Service().Execute(typeof(EchoHelper).Assembly.FullName, typeName, methodName, connectionString ?? TestDb.ConnectionString, 30, "C", compress, cargs);
             return (ServiceResult)ObjectSerializer.Deserialize(compress ? KSZipHandler.Decompress(bytes) : bytes, typeof(ServiceResult));
         }
@@ -91,6 +91,16 @@ namespace Allabex.Tests
             ServiceResult notACommand = Execute(typeof(EchoHelper).FullName, false, "Equals");
             Assert.True(notACommand.error);
             Assert.Contains("Equals", notACommand.e.Message);
+        }
+
+        [Fact]
+        public void ExecuteRefusesArgumentsOfATypeThatIsNotExchangedBeforeCreatingIt()
+        {
+            EchoHelper.Calls = 0;
+            Exception e = Assert.Throws<Exception>(() => Execute(typeof(EchoHelper).FullName, false, argument: new System.Text.StringBuilder("b")));
+            Assert.IsType<System.Runtime.Serialization.SerializationException>(e.InnerException);
+            Assert.Contains("StringBuilder", e.InnerException.Message);
+            Assert.Equal(0, EchoHelper.Calls);
         }
     }
 }

@@ -1,5 +1,7 @@
 using System;
+using System.Data;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
@@ -21,16 +23,44 @@ namespace Allabex.Core.Utils
         }
 
         /// <summary>
-        /// Восстанавливает объект заданного типа; ошибка, если данные содержат объект другого типа.
+        /// Восстанавливает объект заданного типа; ошибка, если данные содержат объект другого типа
+        /// или тип, которым клиент и сервер приложений не обмениваются (он не создаётся).
         /// </summary>
         public static object Deserialize(byte[] data, Type type)
         {
             using (MemoryStream stream = new MemoryStream(data))
             {
-                object obj = new BinaryFormatter().Deserialize(stream);
+                object obj = new BinaryFormatter { Binder = new ExchangedTypesBinder() }.Deserialize(stream);
                 if (obj != null && !type.IsInstanceOfType(obj))
                     throw new SerializationException(string.Format("Данные содержат {0}, а не {1}.", obj.GetType(), type));
                 return obj;
+            }
+        }
+
+        /// <summary>
+        /// Допускает только типы обмена: простые значения и строки, их массивы и коллекции, таблицы и наборы данных (с их версией),
+        /// исключения и типы Allabex.Core.
+        /// </summary>
+        private class ExchangedTypesBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName, false);
+                if (type == null || !IsExchanged(type))
+                    throw new SerializationException(string.Format("Тип {0} не допускается при восстановлении данных.", typeName));
+                return type;
+            }
+
+            private static bool IsExchanged(Type type)
+            {
+                if (type.IsArray)
+                    return IsExchanged(type.GetElementType());
+                if (type.IsGenericType && !type.GetGenericArguments().All(IsExchanged))
+                    return false;
+                return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime)
+                    || type == typeof(TimeSpan) || type == typeof(Guid) || type == typeof(Version) || type == typeof(DataSet) || type == typeof(DataTable)
+                    || typeof(Exception).IsAssignableFrom(type) || type.Assembly == typeof(ObjectSerializer).Assembly
+                    || (type.Assembly == typeof(object).Assembly && (type.Namespace == "System.Collections" || type.Namespace == "System.Collections.Generic"));
             }
         }
     }
