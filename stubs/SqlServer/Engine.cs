@@ -60,8 +60,9 @@ namespace Allabex.Stubs.SqlServer
 
         /// <summary>
         /// Пакет SQL: CREATE PROCEDURE сохраняет процедуру, EXEC вызывает её, остальное выполняется в SQLite.
+        /// Параметры запроса (sp_executesql) могут быть аргументами EXEC.
         /// </summary>
-        public Outcome ExecuteBatch(string sql)
+        public Outcome ExecuteBatch(string sql, Dictionary<string, object> parameters = null)
         {
             Match create = CreateProc.Match(sql);
             if (create.Success)
@@ -82,14 +83,23 @@ namespace Allabex.Stubs.SqlServer
                 {
                     Match pair = Regex.Match(arg, @"^\s*(@\w+)\s*=\s*(.*)$", RegexOptions.Singleline);
                     if (pair.Success)
-                        named[pair.Groups[1].Value] = ParseLiteral(pair.Groups[2].Value);
+                        named[pair.Groups[1].Value] = Argument(pair.Groups[2].Value, parameters);
                     else
-                        positional.Add(ParseLiteral(arg));
+                        positional.Add(Argument(arg, parameters));
                 }
                 return ExecuteProcedure(exec.Groups[1].Value, positional, named);
             }
 
-            return Run(sql, null);
+            return Run(sql, parameters);
+        }
+
+        /// <summary>
+        /// Аргумент EXEC: параметр запроса по имени или литерал.
+        /// </summary>
+        private static object Argument(string text, Dictionary<string, object> parameters)
+        {
+            object value;
+            return parameters != null && parameters.TryGetValue(text.Trim(), out value) ? value : ParseLiteral(text);
         }
 
         /// <summary>

@@ -161,7 +161,7 @@ namespace Allabex.Stubs.SqlServer
             {
                 Dictionary<string, object> parameters = named.Where(p => !p.Key.Equals("@stmt", StringComparison.OrdinalIgnoreCase)
                     && !p.Key.Equals("@params", StringComparison.OrdinalIgnoreCase)).ToDictionary(p => p.Key, p => p.Value);
-                return m_engine.Run((string)positional[0], parameters);
+                return m_engine.ExecuteBatch((string)positional[0], parameters);
             }
             return m_engine.ExecuteProcedure(name, positional, named);
         }

@@ -8,6 +8,7 @@ using Allabex.Core.DomainControllers;
 using Allabex.Core.DomainObjectsManagers;
 using Allabex.Core.ServiceHelper;
 using Xunit;
+using Methods = Allabex.Core.ObjectMethodsManager.ObjectMethodsManager;
 
 namespace Allabex.Tests
 {
@@ -70,6 +71,15 @@ namespace Allabex.Tests
         {
             ApplicationException e = Assert.Throws<ApplicationException>(() => new TreeController().RenameFolder("Папка", "не число"));
             Assert.IsType<FormatException>(e.GetBaseException());
+        }
+
+        [Fact]
+        public void ObjectMethodsAreReadAndRunOnTheApplicationServerWithTheirParameters()
+        {
+            Methods.InitMethodsTable();
+            System.Data.DataSet written = (System.Data.DataSet)Methods.ExecMethod("ELM", "WRITE_EVENT", "Событие 'с сервера', с запятой", 1);
+            Assert.Equal("Событие 'с сервера', с запятой", TestDb.Scalar("SELECT MESSAGE FROM EVENT_LOG WHERE EVENT_ID = @id",
+                new System.Data.SqlClient.SqlParameter("@id", Convert.ToInt64(written.Tables[0].Rows[0]["EVENT_ID"]))));
         }
     }
 }

@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text.RegularExpressions;
 
 namespace Allabex.Core.DomainObjects
 {
@@ -7,6 +10,11 @@ namespace Allabex.Core.DomainObjects
     /// </summary>
     public class ObjectMethodsManagerHelper
     {
+        /// <summary>
+        /// Очередной литерал списка параметров: целое число или строка '...' / N'...' (кавычка внутри - '').
+        /// </summary>
+        private static readonly Regex Literal = new Regex(@"\G\s*(?:(-?\d+)|N?'((?:[^']|'')*)')\s*(?:,|$)");
+
         /// <summary>
         /// Таблица методов: obj_code, obj_method, access, descr, sql_params.
         /// </summary>
@@ -17,7 +25,8 @@ namespace Allabex.Core.DomainObjects
         }
 
         /// <summary>
-        /// Выполняет процедуру метода [объект, метод, параметры литералами T-SQL] и возвращает её наборы строк.
+        /// Выполняет процедуру метода [объект, метод, параметры литералами T-SQL] и возвращает её наборы строк;
+        /// значения литералов передаются процедуре параметрами запроса.
         /// </summary>
         public object ExecuteObjectMethod(CommandArguments args)
         {
@@ -27,7 +36,22 @@ namespace Allabex.Core.DomainObjects
             if (procedure == null)
                 throw new Exception(string.Format("Метод <{0}.{1}> не зарегистрирован.", a[0], a[1]));
 
-            return SqlRunner.Fill(args, "EXEC " + procedure + " " + a[2]);
+            List<string> names = new List<string>();
+            List<object> parameters = new List<object>();
+            string literals = Convert.ToString(a[2]);
+            for (int position = 0; position < literals.Length; )
+            {
+                Match literal = Literal.Match(literals, position);
+                if (!literal.Success)
+                    throw new Exception(string.Format("Параметры метода <{0}.{1}> не распознаны: {2}", a[0], a[1], literals));
+
+                names.Add("@p" + names.Count);
+                parameters.Add(names[names.Count - 1]);
+                parameters.Add(literal.Groups[1].Success ? (object)int.Parse(literal.Groups[1].Value, CultureInfo.InvariantCulture)
+                    : literal.Groups[2].Value.Replace("''", "'"));
+                position = literal.Index + literal.Length;
+            }
+            return SqlRunner.Fill(args, "EXEC " + procedure + " " + string.Join(", ", names), parameters.ToArray());
         }
     }
 }
