@@ -112,7 +112,7 @@ namespace Allabex.Tests
 
         public ObjectMethodsTests()
         {
-            TestDb.Scalar("DELETE FROM OBJECT_METHODS WHERE OBJ_CODE = 'TEST'; INSERT INTO OBJECT_METHODS (OBJ_CODE, OBJ_METHOD, ACCESS, SQL_PARAMS, PROC_NAME) VALUES ('TEST', 'BAD_TYPE', 1, '@d datetime', 'P_ELM_COUNT_EVENTS')");
+            TestDb.Scalar("DELETE FROM OBJECT_METHODS WHERE OBJ_CODE = 'TEST'; INSERT INTO OBJECT_METHODS (OBJ_CODE, OBJ_METHOD, ACCESS, SQL_PARAMS, PROC_NAME) VALUES ('TEST', 'BAD_TYPE', 1, '@d datetime', 'P_ELM_COUNT_EVENTS'), ('TEST', 'SPACED', 1, '@cMessage nvarchar(400), @nType int', 'P_ELM_WRITE_EVENT')");
             Methods.InitMethodsTable();
         }
 
@@ -127,6 +127,10 @@ namespace Allabex.Tests
             DataSet written = (DataSet)Methods.ExecMethod("ELM", "WRITE_EVENT", pars);
             long id = Convert.ToInt64(written.Tables[0].Rows[0]["EVENT_ID"]);
             Assert.Equal("Событие из теста", TestDb.Scalar("SELECT MESSAGE FROM EVENT_LOG WHERE EVENT_ID = @id", new System.Data.SqlClient.SqlParameter("@id", id)));
+
+            written = (DataSet)Methods.ExecMethod("TEST", "SPACED", "Событие 'из' теста, с пробелами", -3);
+            id = Convert.ToInt64(written.Tables[0].Rows[0]["EVENT_ID"]);
+            Assert.Equal("Событие 'из' теста, с пробелами", TestDb.Scalar("SELECT MESSAGE FROM EVENT_LOG WHERE EVENT_ID = @id", new System.Data.SqlClient.SqlParameter("@id", id)));
 
             Assert.Null(Methods.GetMethodParams("ELM", "COUNT_EVENTS", null));
             DataSet count = (DataSet)Methods.ExecMethod("ELM", "COUNT_EVENTS");

@@ -215,7 +215,7 @@ namespace Allabex.Core.ObjectMethodsManager
                     if (i > 0)
                         lStrPars.Append(", ");
 
-                    string[] lSubPar = lPars[i].Split(' ');
+                    string[] lSubPar = lPars[i].Split(new[] {' '}, StringSplitOptions.RemoveEmptyEntries);
                     if (lSubPar.Length < 2)
                         throw new Exception(string.Format("Параметр операции <{0}> не распознан.", lPars[i]));
 
