@@ -131,6 +131,8 @@ namespace Allabex.Tests
 
             protected override object LoadDataProc(params object[] args)
             {
+                if (args.Length == 0)
+                    throw new InvalidOperationException("Нет аргументов");
                 return Thread.CurrentThread.IsThreadPoolThread + ":" + string.Join(",", args);
             }
         }
@@ -146,6 +148,22 @@ namespace Allabex.Tests
 
             Assert.True(completed.WaitOne(10000));
             Assert.Equal("True:a,1", loader.Data);
+        }
+
+        [Fact]
+        public void AFailedLoadCompletesWithItsErrorAndDataThrowsIt()
+        {
+            SynchronizationContext.SetSynchronizationContext(null);
+            ManualResetEvent completed = new ManualResetEvent(false);
+            EventArgs completion = null;
+            JoiningLoader loader = new JoiningLoader(new object[0]);
+            loader.QueryComplete += (s, e) => { completion = e; completed.Set(); };
+            loader.StartQuery();
+
+            Assert.True(completed.WaitOne(10000));
+            Assert.IsType<InvalidOperationException>(((System.ComponentModel.AsyncCompletedEventArgs)completion).Error);
+            Exception error = Assert.ThrowsAny<Exception>(() => loader.Data);
+            Assert.IsType<InvalidOperationException>(error.GetBaseException());
         }
     }
 }

@@ -14,13 +14,14 @@ namespace Allabex.MsgBox
             this.args = args;
         }
 
-        private object res = null;
+        private System.ComponentModel.RunWorkerCompletedEventArgs res = null;
 
         void bgw_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
+            res = e;
             if (queryComplete != null)
             {
-                queryComplete(this, null);
+                queryComplete(this, e);
             }
         }
 
@@ -29,7 +30,7 @@ namespace Allabex.MsgBox
         private EventHandler queryComplete = null;
         void bgw_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
-            res = LoadDataProc(args);
+            e.Result = LoadDataProc(args);
         }
 
         #region IObjAsyncLoader Members
@@ -41,7 +42,7 @@ namespace Allabex.MsgBox
 
         public object Data
         {
-            get { return res; }
+            get { return res == null ? null : res.Result; }
         }
         public event EventHandler QueryComplete
         {
