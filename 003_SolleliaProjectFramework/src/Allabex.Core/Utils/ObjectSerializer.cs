@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
@@ -24,16 +25,51 @@ namespace Allabex.Core.Utils
 
         /// <summary>
         /// Восстанавливает объект заданного типа; ошибка, если данные содержат объект другого типа
-        /// или тип, которым клиент и сервер приложений не обмениваются (он не создаётся).
+        /// или тип, которым клиент и сервер приложений не обмениваются (он не создаётся), или таблицу не в формате XML.
         /// </summary>
         public static object Deserialize(byte[] data, Type type)
         {
             using (MemoryStream stream = new MemoryStream(data))
             {
-                object obj = new BinaryFormatter { Binder = new ExchangedTypesBinder() }.Deserialize(stream);
+                object obj = new BinaryFormatter { Binder = new ExchangedTypesBinder(), SurrogateSelector = XmlDataOnly() }.Deserialize(stream);
                 if (obj != null && !type.IsInstanceOfType(obj))
                     throw new SerializationException(string.Format("Данные содержат {0}, а не {1}.", obj.GetType(), type));
                 return obj;
+            }
+        }
+
+        /// <summary>
+        /// Таблицы и наборы данных - только в формате XML.
+        /// </summary>
+        private static SurrogateSelector XmlDataOnly()
+        {
+            SurrogateSelector selector = new SurrogateSelector();
+            StreamingContext all = new StreamingContext(StreamingContextStates.All);
+            selector.AddSurrogate(typeof(DataSet), all, new XmlDataSurrogate());
+            selector.AddSurrogate(typeof(DataTable), all, new XmlDataSurrogate());
+            return selector;
+        }
+
+        /// <summary>
+        /// Восстанавливает DataSet и DataTable, переданные в формате XML: в двоичном формате DataSet читает свои таблицы
+        /// отдельным BinaryFormatter, без проверки типов.
+        /// </summary>
+        private class XmlDataSurrogate : ISerializationSurrogate
+        {
+            public void GetObjectData(object obj, SerializationInfo info, StreamingContext context)
+            {
+                ((ISerializable)obj).GetObjectData(info, context);
+            }
+
+            public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
+            {
+                foreach (SerializationEntry entry in info)
+                {
+                    if (entry.Name.EndsWith(".RemotingFormat") && Convert.ToInt32(entry.Value) != (int)SerializationFormat.Xml)
+                        throw new SerializationException(string.Format("{0} передан не в формате XML.", obj.GetType()));
+                }
+                return Activator.CreateInstance(obj.GetType(), BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null,
+                    new object[] { info, context }, null);
             }
         }
 
