@@ -128,7 +128,7 @@ namespace Allabex.Tests
             long id = Convert.ToInt64(written.Tables[0].Rows[0]["EVENT_ID"]);
             Assert.Equal("Событие из теста", TestDb.Scalar("SELECT MESSAGE FROM EVENT_LOG WHERE EVENT_ID = @id", new System.Data.SqlClient.SqlParameter("@id", id)));
 
-            written = (DataSet)Methods.ExecMethod("TEST", "SPACED", "Событие 'из' теста, с пробелами", -3);
+            written = (DataSet)Methods.ExecMethod("TEST", "SPACED", "Событие 'из' теста, с пробелами", 3);
             id = Convert.ToInt64(written.Tables[0].Rows[0]["EVENT_ID"]);
             Assert.Equal("Событие 'из' теста, с пробелами", TestDb.Scalar("SELECT MESSAGE FROM EVENT_LOG WHERE EVENT_ID = @id", new System.Data.SqlClient.SqlParameter("@id", id)));
 
