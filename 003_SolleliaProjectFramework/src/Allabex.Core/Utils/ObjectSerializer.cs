@@ -14,6 +14,11 @@ namespace Allabex.Core.Utils
     public static class ObjectSerializer
     {
         /// <summary>
+        /// Таблицы и наборы данных - только в формате XML.
+        /// </summary>
+        private static readonly SurrogateSelector XmlDataOnly = CreateXmlDataOnly();
+
+        /// <summary>
         /// Сериализует объект в поток.
         /// </summary>
         public static MemoryStream Serialize(object obj)
@@ -31,17 +36,14 @@ namespace Allabex.Core.Utils
         {
             using (MemoryStream stream = new MemoryStream(data))
             {
-                object obj = new BinaryFormatter { Binder = new ExchangedTypesBinder(), SurrogateSelector = XmlDataOnly() }.Deserialize(stream);
+                object obj = new BinaryFormatter { Binder = new ExchangedTypesBinder(), SurrogateSelector = XmlDataOnly }.Deserialize(stream);
                 if (obj != null && !type.IsInstanceOfType(obj))
                     throw new SerializationException(string.Format("Данные содержат {0}, а не {1}.", obj.GetType(), type));
                 return obj;
             }
         }
 
-        /// <summary>
-        /// Таблицы и наборы данных - только в формате XML.
-        /// </summary>
-        private static SurrogateSelector XmlDataOnly()
+        private static SurrogateSelector CreateXmlDataOnly()
         {
             SurrogateSelector selector = new SurrogateSelector();
             StreamingContext all = new StreamingContext(StreamingContextStates.All);
