@@ -45,8 +45,9 @@ namespace Allabex.Core.DomainObjects
                 if (!literal.Success)
                     throw new Exception(string.Format("Параметры метода <{0}.{1}> не распознаны: {2}", a[0], a[1], literals));
 
-                names.Add("@p" + names.Count);
-                parameters.Add(names[names.Count - 1]);
+                string name = "@p" + names.Count;
+                names.Add(name);
+                parameters.Add(name);
                 parameters.Add(literal.Groups[1].Success ? (object)int.Parse(literal.Groups[1].Value, CultureInfo.InvariantCulture)
                     : literal.Groups[2].Value.Replace("''", "'"));
                 position = literal.Index + literal.Length;
