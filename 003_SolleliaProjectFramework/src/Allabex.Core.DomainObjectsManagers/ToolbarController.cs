@@ -5,7 +5,7 @@ using Allabex.Core.Logging;
 namespace Allabex.Core.DomainObjectsManagers
 {
     /// <summary>
-    /// Класс, для работы с панелью инструментом в соответсвии с концepциями MVC
+    /// Класс, для работы с панелью инструментом в соответсвии с концепциями MVC
     /// </summary>
     public class ToolbarController
     {

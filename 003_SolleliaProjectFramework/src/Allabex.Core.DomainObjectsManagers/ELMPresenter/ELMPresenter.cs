@@ -13,7 +13,7 @@ namespace Allabex.Core.DomainObjectsManagers.ELMPresenter
         private readonly DomainProxy<DataSet> proxy = new DomainProxy<DataSet>();
         private readonly DomainProxy<object> oproxy = new DomainProxy<object>();
         private CommandArguments args;
-        private int recСount;
+        private int recCount;
 
         public ELMPresenter()
         {
@@ -41,7 +41,7 @@ namespace Allabex.Core.DomainObjectsManagers.ELMPresenter
                     + " Подсчет страниц не возможен.");
                 }
 
-                var pages = (int)Math.Ceiling((double)recСount / RecInPage);
+                var pages = (int)Math.Ceiling((double)recCount / RecInPage);
                 return pages <= 0 ? 1 : pages;
             }
         }
@@ -95,9 +95,9 @@ namespace Allabex.Core.DomainObjectsManagers.ELMPresenter
                 DataSet ds = this.proxy.ExecuteCommand(helper.SelectEvents, args);
                 if (ds.Tables.Count > 1)
                 {
-                    int.TryParse(ds.Tables[1].Rows[0][0].ToString(), out recСount);
+                    int.TryParse(ds.Tables[1].Rows[0][0].ToString(), out recCount);
                 }
-                if (recСount == 0)
+                if (recCount == 0)
                 {
                     return;
                 }
