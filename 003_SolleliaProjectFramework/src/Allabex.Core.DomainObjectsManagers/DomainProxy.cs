@@ -33,17 +33,17 @@ namespace Allabex.Core.DomainObjectsManagers
         /// Поместить в кэш.
         /// </summary>
         /// <param name="arguments">Аргументы вызова.</param>
-        /// <param name="Guid">Объект сервиса.</param>
-        private static void PutToCache( CommandArguments arguments, DomainObject Guid )
+        /// <param name="domainObject">Объект сервиса.</param>
+        private static void PutToCache( CommandArguments arguments, DomainObject domainObject )
         {
             if(arguments == null)
                 throw new Exception("Невозможно сохранить объекта в кэш, т.к. аргументы команды не инициализированы.");
 
-            if (Guid == null)
+            if (domainObject == null)
                 throw new Exception("Невозможно сохранить объекта в кэш, т.к. объект не инициализирован.");
 
             Cache<DomainObject> cache = new Cache<DomainObject>();
-            cache.Add(arguments.Code, Guid);
+            cache.Add(arguments.Code, domainObject);
         }
 
         /// <summary>
@@ -75,25 +75,25 @@ namespace Allabex.Core.DomainObjectsManagers
             if (CoreSettings.App.IsCaching == true && arguments.IsCaching == true && DomainProxy<DomainObject>.IsCached(arguments) == true)
                 return DomainProxy<DomainObject>.GetFromCache(arguments);
 
-            DomainObject findedGuid;
+            DomainObject domainObject;
 
             if( CoreSettings.App.IsDirectWorking )
             {
-                findedGuid = domainCommand(arguments);
+                domainObject = domainCommand(arguments);
 
                 /* переместить в кэшированный сервис */
-                if (CoreSettings.App.IsCaching == true && arguments.IsCaching == true && findedGuid != null)
-                    DomainProxy<DomainObject>.PutToCache(arguments, findedGuid);
+                if (CoreSettings.App.IsCaching == true && arguments.IsCaching == true && domainObject != null)
+                    DomainProxy<DomainObject>.PutToCache(arguments, domainObject);
 
-                return findedGuid;                
+                return domainObject;                
             }
 
             string methodName               = domainCommand.Method.Name;
-            string AssemblyQualifiedName    = domainCommand.Target.GetType().ToString();
+            string typeName                 = domainCommand.Target.GetType().ToString();
             AssemblyName assemblyName       = domainCommand.Target.GetType().Assembly.GetName();
 
             byte[] arrByte = ServiceHelper.ServiceHelper.ExecuteServiceCommand( assemblyName.ToString(),
-                AssemblyQualifiedName, methodName, CoreSettings.App.ImplementCompression, arguments );
+                typeName, methodName, CoreSettings.App.ImplementCompression, arguments );
 
             if (arrByte.GetLength(0) > 0 && CoreSettings.App.ImplementCompression)
             {
@@ -108,7 +108,7 @@ namespace Allabex.Core.DomainObjectsManagers
             }
 
             ServiceResult result = null;
-            bool isServiceResulted = false;
+            bool isNotServiceResult = false;
             
             try
             {
@@ -116,12 +116,12 @@ namespace Allabex.Core.DomainObjectsManagers
             } 
             catch(Exception)
             {
-                isServiceResulted = true;
+                isNotServiceResult = true;
             }
 
-            if (isServiceResulted)
+            if (isNotServiceResult)
             {
-                findedGuid = ObjectSerializer.Deserialize(arrByte, typeof(DomainObject)) as DomainObject;
+                domainObject = ObjectSerializer.Deserialize(arrByte, typeof(DomainObject)) as DomainObject;
             }
             else
             {
@@ -131,14 +131,14 @@ namespace Allabex.Core.DomainObjectsManagers
                 if (result.error)
                     throw new ApplicationException("Ошибка при выполнении веб-метода.", result.e);
 
-                findedGuid = result.result as DomainObject;
+                domainObject = result.result as DomainObject;
             }
 
             /* переместить в кэшированный сервис */
-            if (CoreSettings.App.IsCaching == true && arguments.IsCaching == true && findedGuid != null)
-                DomainProxy<DomainObject>.PutToCache(arguments, findedGuid);
+            if (CoreSettings.App.IsCaching == true && arguments.IsCaching == true && domainObject != null)
+                DomainProxy<DomainObject>.PutToCache(arguments, domainObject);
 
-            return findedGuid;
+            return domainObject;
         }
     }
 }
