@@ -46,9 +46,9 @@ namespace Allabex.Core.DomainObjectsManagers
             m_schemaCommandArguments = commandArguments;
         }
 
-        public SchemaController(DomainCommand<DocumentSchema> schemaHelperCommand, CommandArguments toolbarArguments)
+        public SchemaController(DomainCommand<DocumentSchema> schemaHelperCommand, CommandArguments schemaArguments)
         {
-            m_schemaCommandArguments = toolbarArguments;
+            m_schemaCommandArguments = schemaArguments;
             m_schemaHelperCommand = schemaHelperCommand;
         }
 
