@@ -230,9 +230,7 @@ namespace Allabex.Core.ObjectMethodsManager
                         //T-SQL => .Net
                         case "int":
                             {
-                                int tint = 0;
-                                tint = int.Parse(pars[i].ToString());
-                                strPar = tint.ToString();
+                                strPar = int.Parse(pars[i].ToString()).ToString();
                                 break;
                             }
                         case "char":
