@@ -48,8 +48,8 @@ namespace Allabex.Core.DomainObjectsManagers.ELMPresenter
 
         public void RefreshCategories()
         {
-            var argsd = CommandArgumentsBuilder.Create(false);
-            var ds = this.proxy.ExecuteCommand(this.helper.SelectCatalogs, argsd);
+            var categoryArgs = CommandArgumentsBuilder.Create(false);
+            var ds = this.proxy.ExecuteCommand(this.helper.SelectCatalogs, categoryArgs);
             if (ds != null && ds.Tables.Count > 0)
             {
                 Categories = ds.Tables[0];
@@ -155,8 +155,8 @@ namespace Allabex.Core.DomainObjectsManagers.ELMPresenter
             try
             {
                 var pars = new object[] { pbegin.ToString(), pend.ToString() };
-                var dargs = CommandArgumentsBuilder.Create(pars, false);
-                return this.oproxy.ExecuteCommand(helper.Clear, dargs);
+                var cleanArgs = CommandArgumentsBuilder.Create(pars, false);
+                return this.oproxy.ExecuteCommand(helper.Clear, cleanArgs);
             }
             catch (Exception ex)
             {
@@ -172,8 +172,8 @@ namespace Allabex.Core.DomainObjectsManagers.ELMPresenter
             try
             {
                 var pars = new object[2];
-                var dargs = CommandArgumentsBuilder.Create(pars, false);
-                return this.oproxy.ExecuteCommand(helper.Clear, dargs);
+                var cleanArgs = CommandArgumentsBuilder.Create(pars, false);
+                return this.oproxy.ExecuteCommand(helper.Clear, cleanArgs);
             }
             catch (Exception ex)
             {
