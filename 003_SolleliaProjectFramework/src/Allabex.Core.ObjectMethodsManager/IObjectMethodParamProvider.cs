@@ -1,7 +1,7 @@
 namespace Allabex.Core.ObjectMethodsManager
 {
     /// <summary>
-    /// Provides get param methods for ObjectMethodHandler
+    /// Provides get param methods for ObjectMethodsManager
     /// </summary>
     public interface IObjectMethodParamProvider
     {
